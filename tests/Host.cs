@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using BepInEx.Configuration;
 using UnityEngine;
 using UnityEngine.UI;
@@ -32,6 +34,36 @@ namespace CyvaNia.BiomeBorders.Tests
             Player = new GameObject("Player").AddComponent<Player>();
             Player.m_localPlayer = Player; Player.m_biome = Heightmap.Biome.Meadows;
             Loader.AddComponent<BiomeBordersPlugin>();
+        }
+
+        internal RectTransform Large { get { return Map.m_mapImageLarge.rectTransform; } }
+
+        /// <summary>
+        /// Opens the large map on a texture whose row y is rows[y], counted from the bottom as the game stores it:
+        /// M is Meadows, S is Swamp and any other letter a colour of no biome. Every cell is explored.
+        /// </summary>
+        internal void Paint(params string[] rows)
+        {
+            var width = rows[0].Length; var pixels = new Color32[width * rows.Length];
+            for (var i = 0; i < pixels.Length; i++)
+            {
+                var cell = rows[i / width][i % width];
+                pixels[i] = cell == 'M' ? Map.GetPixelColor(Heightmap.Biome.Meadows) : cell == 'S' ? Map.GetPixelColor(Heightmap.Biome.Swamp) : new Color(0.5f, 0.5f, 0.5f);
+            }
+            Map.m_mapTexture = new Texture2D(width, rows.Length); Map.m_mapTexture.SetPixels32(pixels);
+            Map.m_explored = Enumerable.Repeat(true, pixels.Length).ToArray(); Map.m_exploredOthers = new bool[pixels.Length];
+            Map.m_hasGenerated = true; Map.m_mode = Minimap.MapMode.Large;
+        }
+
+        /// <summary>
+        /// The grid builds on another thread, so this runs frames until the borders or a warning appear, for at
+        /// most two seconds, and returns the number of border quads, or -1 when there is no border object.
+        /// </summary>
+        internal int Borders()
+        {
+            for (var i = 0; i < 200 && Large.childCount == 0 && !Log.ToString().Contains("Warning"); i++) { Thread.Sleep(10); Frame(0.02f); }
+            Frame(0.02f);
+            return Large.childCount == 0 ? -1 : Large.GetChild(0).gameObject.GetComponent<Graphic>().mesh.currentVertCount / 4;
         }
 
         internal ConfigEntry<bool> Setting(string key) { return Loader.GetComponent<BiomeBordersPlugin>().Config.Bind("Display", key, true, string.Empty); }

@@ -9,6 +9,14 @@ namespace UnityEngine
 {
     public class Object
     {
+        /// <summary>
+        /// The engine destroys at the end of the frame; here a game object leaves its parent and stops at once.
+        /// </summary>
+        public static void Destroy(Object target)
+        {
+            var gameObject = target as GameObject;
+            if (gameObject != null) { gameObject.transform.SetParent(null, false); gameObject.SetActive(false); }
+        }
     }
 
     /// <summary>
@@ -67,8 +75,18 @@ namespace UnityEngine
 
     public class Transform : Component
     {
+        private readonly List<Transform> _children = new List<Transform>();
         public Transform parent { get; private set; }
         public Vector3 position { get; set; }
+        public int childCount { get { return _children.Count; } }
+        public Transform GetChild(int index) { return _children[index]; }
+
+        public void SetParent(Transform value, bool worldPositionStays)
+        {
+            if (parent != null) parent._children.Remove(this);
+            parent = value;
+            if (value != null) value._children.Add(this);
+        }
     }
 
     /// <summary>
@@ -78,6 +96,10 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         public Rect rect { get; set; }
+        public Vector2 anchorMin { get; set; }
+        public Vector2 anchorMax { get; set; }
+        public Vector2 pivot { get; set; }
+        public Vector2 sizeDelta { get; set; }
 
         public void GetWorldCorners(Vector3[] corners)
         {
@@ -137,6 +159,8 @@ namespace UnityEngine
     {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
+        public static Vector2 zero { get { return new Vector2(0f, 0f); } }
+        public static Vector2 one { get { return new Vector2(1f, 1f); } }
     }
 
     public struct Vector3
