@@ -45,6 +45,7 @@ namespace CyvaNia.BiomeBorders.Example
             for (var i = 0; i < 200 && large.childCount == 0; i++) { Thread.Sleep(10); Frame(loader, 0.02f); }
             var borders = large.childCount == 0 ? 0 : large.GetChild(0).gameObject.GetComponent<Graphic>().mesh.currentVertCount / 4;
             Console.WriteLine("Border segments on the large map: " + borders);
+            Print("Name on the large map");
         }
 
         private static RawImage Image(Vector3 centre, float size)

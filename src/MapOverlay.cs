@@ -13,6 +13,7 @@ namespace CyvaNia.BiomeBorders
     {
         private const float RowHeight = 24f;
         private readonly Vector3[] _corners = new Vector3[4];
+        private readonly List<Rect> _drawn = new List<Rect>();
         private GUIStyle _style;
         private BorderGraphic _borders;
 
@@ -55,8 +56,26 @@ namespace CyvaNia.BiomeBorders
             GUI.Label(new Rect(map.x, map.yMax, map.width, RowHeight), current, Style());
         }
 
+        /// <summary>
+        /// Labels come largest first, so where two names would overlap the larger region keeps its name.
+        /// </summary>
         internal void DrawNames(RectTransform large, PixelProjection projection, List<BiomeLabel> labels, string[] names)
         {
+            var map = ScreenRect(large);
+            _drawn.Clear();
+            foreach (var label in labels)
+            {
+                var name = names[label.Biome];
+                if (string.IsNullOrEmpty(name)) continue;
+                var point = large.TransformPoint(new Vector3(projection.X(label.X + 0.5f), projection.Y(label.Y + 0.5f)));
+                var centre = new Vector2(point.x, Screen.height - point.y);
+                if (!map.Contains(centre)) continue;
+                var size = Style().CalcSize(new GUIContent(name));
+                var box = new Rect(centre.x - size.x / 2f, centre.y - size.y / 2f, size.x, size.y);
+                if (_drawn.Exists(delegate(Rect other) { return other.Overlaps(box); })) continue;
+                _drawn.Add(box);
+                GUI.Label(box, name, Style());
+            }
         }
 
         private GUIStyle Style() { return _style ?? (_style = new GUIStyle(GUI.skin.label) { alignment = TextAnchor.MiddleCenter }); }

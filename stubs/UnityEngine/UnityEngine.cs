@@ -80,6 +80,7 @@ namespace UnityEngine
         public Vector3 position { get; set; }
         public int childCount { get { return _children.Count; } }
         public Transform GetChild(int index) { return _children[index]; }
+        public Vector3 TransformPoint(Vector3 point) { return new Vector3(position.x + point.x, position.y + point.y, position.z + point.z); }
 
         public void SetParent(Transform value, bool worldPositionStays)
         {
@@ -148,6 +149,8 @@ namespace UnityEngine
         public float yMin { get { return y; } }
         public float xMax { get { return x + width; } }
         public float yMax { get { return y + height; } }
+        public bool Contains(Vector2 point) { return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax; }
+        public bool Overlaps(Rect other) { return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax; }
         public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
         public static bool operator !=(Rect a, Rect b) { return !(a == b); }
         public override bool Equals(object other) { return other is Rect && this == (Rect)other; }
@@ -227,6 +230,17 @@ namespace UnityEngine
         public GUIStyle() { }
         public GUIStyle(GUIStyle other) { alignment = other.alignment; }
         public TextAnchor alignment { get; set; }
+
+        /// <summary>
+        /// The stand-in's font: 7 pixels a character, 8 of padding and a 20 pixel line, so "Sumpf" is 43 by 20.
+        /// </summary>
+        public Vector2 CalcSize(GUIContent content) { return new Vector2(content.text.Length * 7f + 8f, 20f); }
+    }
+
+    public sealed class GUIContent
+    {
+        public GUIContent(string text) { this.text = text; }
+        public string text { get; set; }
     }
 
     public enum TextAnchor
