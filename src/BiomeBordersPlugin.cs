@@ -111,7 +111,7 @@ namespace CyvaNia.BiomeBorders
             KnownPixels = known;
         }
 
-        private static bool IsDifferent(byte a, byte b) { return b != 0 && a != b; }
+        private static bool IsDifferent(byte biome, byte neighbour) { return neighbour != 0 && biome != neighbour; }
 
         /// <summary>
         /// An edge is returned only when the pixels on both sides of it are explored.
@@ -227,10 +227,10 @@ namespace CyvaNia.BiomeBorders
             return first >= minimum ? first : first + step;
         }
 
-        private static void Visit(int pixel, byte biome, byte[] samples, bool[] visited, int[] queue, ref int count)
+        private static void Visit(int sample, byte biome, byte[] samples, bool[] visited, int[] queue, ref int count)
         {
-            if (visited[pixel] || samples[pixel] != biome) return;
-            visited[pixel] = true; queue[count++] = pixel;
+            if (visited[sample] || samples[sample] != biome) return;
+            visited[sample] = true; queue[count++] = sample;
         }
     }
 
